@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Net;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography;
+
+namespace MelviRia.VembuStoreGridPlugin.API {
+    internal abstract class BaseConnection {
+        protected readonly string Username;
+        protected readonly string Password;
+
+        protected string URL;
+
+        public BaseConnection(string username, string password) {
+            Username = username;
+            Password = password;
+        }
+
+        protected static DateTime ParseTimestamp(double timestamp) {
+            var StartTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            return StartTime.AddSeconds(timestamp).ToLocalTime();
+        }
+
+        protected static long ParseLong(string Text) {
+            if (Text.IndexOf('.') > 0) {
+                return long.Parse(Text.Remove(Text.IndexOf('.')));
+            }
+            return long.Parse(Text);
+        }
+
+        protected static string[,] ParseXmlAttributes(string XmlDoc, int AtributeCount, string Path) {
+            try {
+                var Doc = new XmlDocument();
+                Doc.LoadXml(XmlDoc);
+
+                var Nodes = Doc.SelectNodes(Path);
+                var FirstAttribute = new string[Nodes.Count, AtributeCount];
+
+                for (int i = 0; i < Nodes.Count; i++) {
+                    for (int j = 0; j < AtributeCount; j++) {
+                        FirstAttribute[i, j] = Nodes[i].Attributes[j].Value;
+                    }
+                }
+
+                return FirstAttribute;
+            } catch {
+                // Just ignore whatever happens, and hope for the best
+            }
+            
+            return null;
+        }
+
+        protected static string GetFirstAttributeFromXml(string XmlDoc, string Path) {
+            try {
+                var Doc = new XmlDocument();
+                Doc.LoadXml(XmlDoc);
+
+                var Node = Doc.SelectSingleNode(Path);
+                return Node.Attributes[0].Value;
+            } catch {
+                // Do nothing
+            }
+
+            return null;
+        }
+
+        protected string FetchDataFromServer(string Request, string Parameters) {
+            string DateTime = GetFormattedDateTime();
+            string Signature1 = MD5(Password) + DateTime;
+            string Signature2 = MD5(MD5(Password)) + DateTime;
+            string Result1 = HMAPSHA1(Request, Signature1);
+            string Result2 = HMAPSHA1(Request, Signature2);
+            string Params = string.Format("UserName={0}&Signature1={1}&Signature2={2}&SignatureVersion={3}&LoginTime={4}&Action={5}",
+                                            Username, Result1, Result2, 2, DateTime, Request);
+
+            Params += Parameters;
+
+            HttpWebRequest Request1 = (HttpWebRequest)WebRequest.Create(URL);
+            Request1.Method = "POST";
+
+            byte[] ByteArray1 = Encoding.ASCII.GetBytes(Params);
+            Request1.ContentLength = ByteArray1.Length;
+            Request1.ContentType = "application/x-www-form-urlencoded";
+
+            Stream s = Request1.GetRequestStream();
+            s.Write(ByteArray1, 0, ByteArray1.Length);
+            s.Close();
+
+            HttpWebResponse Response = (HttpWebResponse)Request1.GetResponse();
+
+            Stream StreamResponse = Response.GetResponseStream();
+            var ReadStream = new StreamReader(StreamResponse);
+
+            string responseFromServer = ReadStream.ReadToEnd();
+
+            ReadStream.Close();
+            StreamResponse.Close();
+            Response.Close();
+
+            return responseFromServer;
+        }
+
+        protected static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors) {
+            return policyErrors == System.Net.Security.SslPolicyErrors.None;
+        }
+
+        protected static string GetFormattedDateTime() {
+            var UniversalDateTime = System.DateTime.Now.ToUniversalTime();
+            return
+                UniversalDateTime.ToString("yyyyMM") +
+                ((int) UniversalDateTime.DayOfWeek) +
+                UniversalDateTime.ToString("ddhhmmss");
+        }
+
+        protected static string MD5(string Text) {
+            using (var MD5 = new MD5CryptoServiceProvider()) {
+                var Bytes = Encoding.UTF8.GetBytes(Text);
+                Bytes = MD5.ComputeHash(Bytes);
+                var Builder = new StringBuilder();
+                foreach (byte Byte in Bytes) {
+                    Builder.Append(Byte.ToString("x2").ToLower());
+                }
+                return Builder.ToString();
+            }
+        }
+
+        protected static string HMAPSHA1(string Text, string key) {
+            var Encoding = System.Text.Encoding.ASCII;
+
+            using (var HMACSHA1 = new HMACSHA1(Encoding.GetBytes(key))) {
+                HMACSHA1.Initialize();
+                var BufferValue = Encoding.GetBytes(Text);
+                return BitConverter.ToString(HMACSHA1.ComputeHash(BufferValue)).Replace("-", "").ToLower();
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelviRia.VembuStoreGridPlugin.API.Types
+{
+    internal class Client : Entity
+    {
+    }
+}

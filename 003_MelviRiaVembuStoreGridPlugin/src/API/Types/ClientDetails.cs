@@ -1,0 +1,5 @@
+namespace MelviRia.VembuStoreGridPlugin.API.Types {
+    internal class ClientDetails : DetailedEntity {
+        public bool Trial;
+    }
+}
