@@ -242,6 +242,18 @@ namespace MelviRia.SessionControl
 
 namespace ActiveDs
 {
+    [Guid( "FD8256D0-FD15-11CE-ABC4-02608C9E7553" )]
+    [ComImport]
+    public interface IADs
+    {
+    }
+
+    [Guid( "5D7B33F0-31CA-11CF-A98A-00AA006BC149" )]
+    [ComImport]
+    public interface IADsServiceOperations : IADs
+    {
+    }
+
     [Guid( "A02DED10-31CA-11CF-A98A-00AA006BC149" )]
     [ComImport]
     public interface IADsFileServiceOperations : IADsServiceOperations, IADs
