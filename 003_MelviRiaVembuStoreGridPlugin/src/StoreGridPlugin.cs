@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using MM.Monitor.Client;
 using MelviRia.VembuStoreGridPlugin.API;
 using MelviRia.VembuStoreGridPlugin.API.Types;
+using Group = MM.Monitor.Client.Group;
 using Version = MM.Monitor.Client.Version;
 
 #endregion
@@ -400,7 +401,7 @@ namespace MelviRia.VembuStoreGridPlugin
                         }
                     }
                 }
-                if (events.Count > 0 && temp != "0" && (cE > 0 || mE > 0 || miE > 0 || wE > 0))
+                if (events.Count > 0 && temp != "0" && (cE > 0 || mE > 0 || miE > 0 || wE > 0 || iE > 0))
                 {
                     SetValueForKey("lastEventID", temp);
                 }
@@ -442,7 +443,7 @@ namespace MelviRia.VembuStoreGridPlugin
                 }
                 if (events.Count > 0 && lastEventID != "0")
                 {
-                    if (cE > 0 || mE > 0 || miE > 0 || wE > 0)
+                    if (cE > 0 || mE > 0 || miE > 0 || wE > 0 || iE > 0)
                     {
                         SetValueForKey("lastEventID", lastEventID);
                     }
@@ -711,6 +712,9 @@ namespace MelviRia.VembuStoreGridPlugin
                                 actions.Items.Add(action);
                                 groups.Add(actions);
                             }
+                            var commands = new Group("Commands");
+                            commands.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.CLEAR_ALL_ALARMS, EMPTY_ITEMID, EMPTY_SECONDPARAM), "Clear All Alarms"));
+                            groups.Add(commands);
                             break;
                         }
                     case PageID.LIST_EVENTS:
@@ -951,6 +955,10 @@ namespace MelviRia.VembuStoreGridPlugin
                             {
                                 actions.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.DISABLE_CLIENT_WEBACCESS, details.ID, EMPTY_SECONDPARAM), "Disable Client Web Access"));
                             }
+                            if (details.Trial)
+                            {
+                                actions.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.UPGRADE_CLIENT, details.ID, EMPTY_SECONDPARAM), "Upgrade Client"));
+                            }
                             groups.Add(group);
                             groups.Add(actions);
                             break;
@@ -1002,6 +1010,9 @@ namespace MelviRia.VembuStoreGridPlugin
                             group.Items.Add(new SimpleItem("Status: ", details.Status.ToString()));
                             var actions = new Group("Commands");
                             actions.Items.Add(new PageItem(GeneratePageID(PageID.LIST_ALARM_EVENTS, details.ID, EMPTY_SECONDPARAM), "Alarm's Events"));
+                            actions.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.ACKNOWLEDGE_ALARM, details.ID, EMPTY_SECONDPARAM), "Acknowledge Alarm"));
+                            actions.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.ANOTATE_ALARM, details.ID, EMPTY_SECONDPARAM), "Annotate Alarm"));
+                            actions.Items.Add(new CommandItem(GeneratePageCommandID(PageCommandID.CLEAR_ALARM, details.ID, EMPTY_SECONDPARAM), "Clear Alarm"));
 
                             groups.Add(group);
                             groups.Add(actions);
@@ -1105,7 +1116,7 @@ namespace MelviRia.VembuStoreGridPlugin
             var notifycriticalalarms = GetValueForKey("notifyCriticalAlarm");
             var notifymajoralarms = GetValueForKey("notifyMajorAlarm");
             var notifyminoralarms = GetValueForKey("notifyMinorAlarm");
-            var notifywarningalarms = GetValueForKey("notifyMinorAlarm");
+            var notifywarningalarms = GetValueForKey("notifyWarningAlarm");
             var displaycriticalevents = GetValueForKey("displayCriticalEvent");
             var displaymajorevents = GetValueForKey("displayMajorEvent");
             var displayminorevents = GetValueForKey("displayMinorEvent");
