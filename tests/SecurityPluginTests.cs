@@ -77,7 +77,7 @@ namespace Tests
 
             var plugin = Start("PageDisplay=true");
             var page = (PageItem)plugin.GetAdditionalComputerDetails().Single().Items.Single();
-            Assert.Equal("Windows Firewall", plugin.GetPageDetails(page.PageId).Single().Items.Cast<SimpleItem>().Single().Title.Substring(11));
+            Assert.Equal("[Firewall] Windows Firewall", plugin.GetPageDetails(page.PageId).Single().Items.Single().Title);
 
             Assert.Empty(Start("WindowsFirewallMonitoring=false").GetAdditionalComputerDetails().Single().Items);
         }
