@@ -70,7 +70,8 @@ namespace Agent
                 {
                     Console.WriteLine("error: " + e);
                 }
-                if (Serialize(plugin) != before) File.WriteAllText(settingsFile, Serialize(plugin));
+                var after = Serialize(plugin);
+                if (after != before) File.WriteAllText(settingsFile, after);
             }
             return 0;
         }
