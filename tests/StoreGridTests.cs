@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MM.Monitor.Client;
 using Xunit;
@@ -114,15 +115,21 @@ namespace Tests
             Assert.Equal("/srv/north/acme/files/photos", Value(backup, "Location:"));
             Assert.Equal("Disabled", Value(backup, "Status:"));
             Assert.Contains("Activate Backup", Titles(backup));
+
+            var initech = Follow(plugin, Follow(plugin, Follow(plugin, resellers, "South Storage"), "Customer List"), "Initech & Co");
+            Assert.Equal("Exeter", Value(initech, "City:"));
         }
 
         [Fact]
         public void ListsPastTenItemsShowMore()
         {
             var plugin = Start();
-            var events = Follow(plugin, plugin.GetAdditionalComputerDetails(), "Event List");
+            var list = Task.Run(() => Follow(plugin, plugin.GetAdditionalComputerDetails(), "Event List"));
+            Assert.True(list.Wait(TimeSpan.FromSeconds(30)), "The event list did not come back.");
+            var events = list.Result;
             Assert.Equal(11, Items(events).Count());
             Assert.Equal("Web Root", Titles(events)[0]);
+            Assert.Equal("Backup started", Value(plugin.GetPageDetails(Items(events).OfType<PageItem>().First().PageId), "Message:"));
 
             var more = Follow(plugin, events, "Show more items");
             Assert.Equal(new[] { 210005002, 210005001 }, Items(more).OfType<PageItem>().Select(i => i.PageId));
@@ -171,6 +178,12 @@ namespace Tests
 
             Command(plugin, Follow(plugin, resellers, "North Backup"), "Delete Reseller");
             Assert.Equal(new[] { "South Storage" }, Titles(plugin.GetPageDetails(100000000)));
+
+            var keeping = Start("recursiveDeleteReseller=false", "recursiveDeleteCustomer=false");
+            var south = Follow(keeping, keeping.GetPageDetails(100000000), "South Storage");
+            Command(keeping, Follow(keeping, Follow(keeping, south, "Customer List"), "Initech & Co"), "Delete Customer");
+            Command(keeping, south, "Delete Reseller");
+            Assert.Equal(new[] { "Initech & Co" }, Titles(Follow(keeping, south, "Customer List")));
         }
 
         [Fact]
@@ -222,6 +235,13 @@ namespace Tests
             plugin.PluginDataCheck();
 
             Assert.Equal(new[] { "You have:\nInformation Events: 5\n" }, notifications);
+
+            var since = Start("notifyCriticalAlarm=false", "notifyMajorAlarm=false", "notifyCriticalEvent=false", "notifyMajorEvent=false",
+                              "notifyMinorEvent=false", "notifyWarningEvent=false", "notifyInformationEvent=true", "lastEventID=5008");
+            since.PluginDataCheck();
+            since.PluginDataCheck();
+            Assert.Equal("You have:\nInformation Events: 2\n", notifications.Last());
+            Assert.Equal(2, notifications.Count);
         }
 
         [Fact]

@@ -496,16 +496,16 @@ namespace MelviRia.VembuStoreGridPlugin
 
         private static string ConvertOther(long bytes)
         {
-            return String.Format("{0} gigabytes", bytes / 524280000L);
+            return String.Format("{0} gigabytes", bytes / 1073741824L);
         }
 
         private static int GenerateCommandID(CommandID cid, string itemID, string secondParam)
         {
-            while (itemID.Length != 4)
+            while (itemID.Length < 4)
             {
                 itemID = itemID.Insert(0, "0");
             }
-            while (secondParam.Length != 3)
+            while (secondParam.Length < 3)
             {
                 secondParam = secondParam.Insert(0, "0");
             }
@@ -514,11 +514,11 @@ namespace MelviRia.VembuStoreGridPlugin
 
         private static int GeneratePageCommandID(PageCommandID cid, string itemID, string secondParam)
         {
-            while (itemID.Length != 4)
+            while (itemID.Length < 4)
             {
                 itemID = itemID.Insert(0, "0");
             }
-            while (secondParam.Length != 3)
+            while (secondParam.Length < 3)
             {
                 secondParam = secondParam.Insert(0, "0");
             }
@@ -527,11 +527,11 @@ namespace MelviRia.VembuStoreGridPlugin
 
         private static int GeneratePageID(PageID pid, string itemID, string secondParam)
         {
-            while (itemID.Length != 4)
+            while (itemID.Length < 4)
             {
                 itemID = itemID.Insert(0, "0");
             }
-            while (secondParam.Length != 3)
+            while (secondParam.Length < 3)
             {
                 secondParam = secondParam.Insert(0, "0");
             }
@@ -1078,10 +1078,10 @@ namespace MelviRia.VembuStoreGridPlugin
 
         public override void PluginLoaded()
         {
+            regenerateCache.Interval = 3600000; //1 Hour
+            regenerateCache.Tick += regenerateCache_Tick;
             if (GetValueForKey("autoClearCache") == "true")
             {
-                regenerateCache.Interval = 3600000; //1 Hour
-                regenerateCache.Tick += regenerateCache_Tick;
                 regenerateCache.Enabled = true;
             }
         }

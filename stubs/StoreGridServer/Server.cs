@@ -67,11 +67,11 @@ namespace StoreGridServer
                 {
                     return;
                 }
-                // The plug-in sends its form fields unencoded: split them as they come.
+                // The plug-in's form fields, their values URL-encoded.
                 var fields = new NameValueCollection();
                 foreach (var field in new StreamReader(context.Request.InputStream).ReadToEnd().Split('&').Where(f => f.Contains("=")))
                 {
-                    fields[field.Remove(field.IndexOf('='))] = field.Substring(field.IndexOf('=') + 1);
+                    fields[field.Remove(field.IndexOf('='))] = WebUtility.UrlDecode(field.Substring(field.IndexOf('=') + 1));
                 }
                 if (context.Request.Url.AbsolutePath != "/sgwebservice.php")
                 {
@@ -134,7 +134,8 @@ namespace StoreGridServer
                 case "DeleteReseller":
                 case "DeleteCustomer":
                 case "DeleteClient":
-                    Named(action.Substring("Delete".Length), p).Remove();
+                    // With DeleteAllSubGroups=0 a reseller or customer that still holds customers or clients is kept.
+                    Named(action.Substring("Delete".Length), p).Where(e => p["DeleteAllSubGroups"] != "0" || !e.Elements("Customer").Concat(e.Elements("Client")).Any()).Remove();
                     break;
                 case "DisableResellerWebAccess":
                 case "DisableCustomerWebAccess":

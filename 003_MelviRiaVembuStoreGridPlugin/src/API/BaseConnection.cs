@@ -86,22 +86,17 @@ namespace MelviRia.VembuStoreGridPlugin.API {
             Request1.ContentLength = ByteArray1.Length;
             Request1.ContentType = "application/x-www-form-urlencoded";
 
-            Stream s = Request1.GetRequestStream();
-            s.Write(ByteArray1, 0, ByteArray1.Length);
-            s.Close();
+            using (Stream s = Request1.GetRequestStream()) {
+                s.Write(ByteArray1, 0, ByteArray1.Length);
+            }
 
-            HttpWebResponse Response = (HttpWebResponse)Request1.GetResponse();
+            using (HttpWebResponse Response = (HttpWebResponse)Request1.GetResponse())
+            using (Stream StreamResponse = Response.GetResponseStream())
+            using (var ReadStream = new StreamReader(StreamResponse)) {
+                string responseFromServer = ReadStream.ReadToEnd();
 
-            Stream StreamResponse = Response.GetResponseStream();
-            var ReadStream = new StreamReader(StreamResponse);
-
-            string responseFromServer = ReadStream.ReadToEnd();
-
-            ReadStream.Close();
-            StreamResponse.Close();
-            Response.Close();
-
-            return responseFromServer;
+                return responseFromServer;
+            }
         }
 
         protected static bool ValidateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors) {

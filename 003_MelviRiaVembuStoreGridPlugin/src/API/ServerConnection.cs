@@ -45,7 +45,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <returns>Reseller</returns> 
         public ResellerDetails GetResellerDetails(string ResellerName)
         {
-            string answer = FetchDataFromServer("GetResellerData", string.Format("&From=0&ResultSize=1&ResellerName={0}", ResellerName));
+            string answer = FetchDataFromServer("GetResellerData", string.Format("&From=0&ResultSize=1&ResellerName={0}", Uri.EscapeDataString(ResellerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 41, "/StoreGrid/GroupConfiguration/Group");
 
             if (items.GetLength(0) != 1) return null;
@@ -81,7 +81,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ResellerName">Name of the reseller</param> 
         public void ActivateReseller(string ResellerName)
         {
-            FetchDataFromServer("ActivateReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}", ResellerName));
+            FetchDataFromServer("ActivateReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}", Uri.EscapeDataString(ResellerName)));
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ResellerName">Name of the reseller</param> 
         public void DeActivateReseller(string ResellerName)
         {
-            FetchDataFromServer("DeActivateReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}", ResellerName));
+            FetchDataFromServer("DeActivateReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}", Uri.EscapeDataString(ResellerName)));
         }
 
         /// <summary>
@@ -100,8 +100,8 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Recursive">Recursively remove</param>
         public void DeleteReseller(string ResellerName, bool Recursive)
         {
-            int recursive = (Recursive ? 1 : 1);
-            FetchDataFromServer("DeleteReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}&DeleteAllSubGroups={1}", ResellerName, recursive));
+            int recursive = (Recursive ? 1 : 0);
+            FetchDataFromServer("DeleteReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(ResellerName), recursive));
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void EnableResellerWebAccess(string ResellerName, string Username, string Password)
         {
-            FetchDataFromServer("EnableResellerWebAccess", string.Format("&From=0&ResultSize=1&ResellerName={0}&WebUserName={1}&WebPassword={2}", ResellerName, Username, Password));
+            FetchDataFromServer("EnableResellerWebAccess", string.Format("&From=0&ResultSize=1&ResellerName={0}&WebUserName={1}&WebPassword={2}", Uri.EscapeDataString(ResellerName), Uri.EscapeDataString(Username), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void UpdateResellerPassword(string ResellerName, string Username, string Password)
         {
-            FetchDataFromServer("UpdateResellerPassword", string.Format("&From=0&ResultSize=1&ResellerName={0}&WebUserName={1}&WebPassword={2}", ResellerName, Username, Password));
+            FetchDataFromServer("UpdateResellerPassword", string.Format("&From=0&ResultSize=1&ResellerName={0}&WebUserName={1}&WebPassword={2}", Uri.EscapeDataString(ResellerName), Uri.EscapeDataString(Username), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ResellerName">Name of the reseller</param>
         public void DisableResellerWebAccess(string ResellerName)
         {
-            FetchDataFromServer("DisableResellerWebAccess", string.Format("&From=0&ResultSize=1&ResellerName={0}", ResellerName));
+            FetchDataFromServer("DisableResellerWebAccess", string.Format("&From=0&ResultSize=1&ResellerName={0}", Uri.EscapeDataString(ResellerName)));
         }
         #endregion Reseller
 
@@ -148,7 +148,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Customer> list = new List<Customer>();
 
-            string answer = FetchDataFromServer("ListCustomers", string.Format("&From={0}&ResultSize={1}&ResellerName={2}", StartIndex, Count, ResellerName));
+            string answer = FetchDataFromServer("ListCustomers", string.Format("&From={0}&ResultSize={1}&ResellerName={2}", StartIndex, Count, Uri.EscapeDataString(ResellerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 2, "/StoreGrid/GroupConfiguration/ListGroup/Group");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -168,7 +168,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <returns>Customer</returns> 
         public CustomerDetails GetCustomerDetails(string CustomerName)
         {
-            string answer = FetchDataFromServer("GetCustomerData", string.Format("&From=0&ResultSize=1&CustomerName={0}", CustomerName));
+            string answer = FetchDataFromServer("GetCustomerData", string.Format("&From=0&ResultSize=1&CustomerName={0}", Uri.EscapeDataString(CustomerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 37, "/StoreGrid/GroupConfiguration/Group");
 
             if (items.GetLength(0) != 1) return null;
@@ -204,7 +204,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="CustomerName">Name of the customer</param> 
         public void ActivateCustomer(string CustomerName)
         {
-            FetchDataFromServer("ActivateCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}", CustomerName));
+            FetchDataFromServer("ActivateCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}", Uri.EscapeDataString(CustomerName)));
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="CustomerName">Name of the customer</param> 
         public void DeActivateCustomer(string CustomerName)
         {
-            FetchDataFromServer("DeActivateCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}", CustomerName));
+            FetchDataFromServer("DeActivateCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}", Uri.EscapeDataString(CustomerName)));
         }
 
         /// <summary>
@@ -223,8 +223,8 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Recursive">Recursively remove</param>
         public void DeleteCustomer(string CustomerName, bool Recursive)
         {
-            int recursive = (Recursive ? 1 : 1);
-            FetchDataFromServer("DeleteCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}&DeleteAllSubGroups={1}", CustomerName, recursive));
+            int recursive = (Recursive ? 1 : 0);
+            FetchDataFromServer("DeleteCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(CustomerName), recursive));
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void EnableCustomerWebAccess(string CustomerName, string Username, string Password)
         {
-            FetchDataFromServer("EnableCustomerWebAccess", string.Format("&From=0&ResultSize=1&CustomerName={0}&WebUserName={1}&WebPassword={2}", CustomerName, Username, Password));
+            FetchDataFromServer("EnableCustomerWebAccess", string.Format("&From=0&ResultSize=1&CustomerName={0}&WebUserName={1}&WebPassword={2}", Uri.EscapeDataString(CustomerName), Uri.EscapeDataString(Username), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void UpdateCustomerPassword(string CustomerName, string Username, string Password)
         {
-            FetchDataFromServer("UpdateCustomerPassword", string.Format("&From=0&ResultSize=1&CustomerName={0}&WebUserName={1}&WebPassword={2}", CustomerName, Username, Password));
+            FetchDataFromServer("UpdateCustomerPassword", string.Format("&From=0&ResultSize=1&CustomerName={0}&WebUserName={1}&WebPassword={2}", Uri.EscapeDataString(CustomerName), Uri.EscapeDataString(Username), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="CustomerName">Name of the customer</param>
         public void DisableCustomerWebAccess(string CustomerName)
         {
-            FetchDataFromServer("DisableCustomerWebAccess", string.Format("&From=0&ResultSize=1&CustomerName={0}", CustomerName));
+            FetchDataFromServer("DisableCustomerWebAccess", string.Format("&From=0&ResultSize=1&CustomerName={0}", Uri.EscapeDataString(CustomerName)));
         }
         #endregion Customer
 
@@ -271,7 +271,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Client> list = new List<Client>();
 
-            string answer = FetchDataFromServer("ListClients", string.Format("&From={0}&ResultSize={1}&CustomerName={2}", StartIndex, Count, CustomerName));
+            string answer = FetchDataFromServer("ListClients", string.Format("&From={0}&ResultSize={1}&CustomerName={2}", StartIndex, Count, Uri.EscapeDataString(CustomerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 2, "/StoreGrid/GroupConfiguration/ListGroup/Group");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -291,7 +291,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <returns>Client</returns> 
         public ClientDetails GetClientDetails(string ClientName)
         {
-            string answer = FetchDataFromServer("GetClientData", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            string answer = FetchDataFromServer("GetClientData", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 38, "/StoreGrid/GroupConfiguration/Group");
 
             if (items.GetLength(0) != 1) return null;
@@ -332,7 +332,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ClientName">Name of the client</param> 
         public void ActivateClient(string ClientName)
         {
-            FetchDataFromServer("ActivateClient", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            FetchDataFromServer("ActivateClient", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ClientName">Name of the client</param> 
         public void DeActivateClient(string ClientName)
         {
-            FetchDataFromServer("DeActivateClient", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            FetchDataFromServer("DeActivateClient", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ClientName">Name of the client</param> 
         public void DeleteClient(string ClientName)
         {
-            FetchDataFromServer("DeleteClient", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            FetchDataFromServer("DeleteClient", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void EnableClientWebAccess(string ClientName, string Password)
         {
-            FetchDataFromServer("EnableClientWebAccess", string.Format("&From=0&ResultSize=1&ClientName={0}&WebPassword={1}", ClientName, Password));
+            FetchDataFromServer("EnableClientWebAccess", string.Format("&From=0&ResultSize=1&ClientName={0}&WebPassword={1}", Uri.EscapeDataString(ClientName), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Password">Desired password</param>
         public void UpdateClientWebAccessPassword(string ClientName, string Password)
         {
-            FetchDataFromServer("UpdateClientPassword", string.Format("&From=0&ResultSize=1&ClientName={0}&WebPassword={1}", ClientName, Password));
+            FetchDataFromServer("UpdateClientPassword", string.Format("&From=0&ResultSize=1&ClientName={0}&WebPassword={1}", Uri.EscapeDataString(ClientName), Uri.EscapeDataString(Password)));
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ClientName">Name of the client</param>
         public void DisableClientWebAccess(string ClientName)
         {
-            FetchDataFromServer("DisableClientWebAccess", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            FetchDataFromServer("DisableClientWebAccess", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="ClientName">Name of the client</param>
         public void UpgradeToPaidClient(string ClientName)
         {
-            FetchDataFromServer("UpgradeToPaidClient", string.Format("&From=0&ResultSize=1&ClientName={0}", ClientName));
+            FetchDataFromServer("UpgradeToPaidClient", string.Format("&From=0&ResultSize=1&ClientName={0}", Uri.EscapeDataString(ClientName)));
         }
         #endregion Client
 
@@ -404,7 +404,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Backup> list = new List<Backup>();
 
-            string answer = FetchDataFromServer("ListBackups", string.Format("&From={0}&ResultSize={1}&ClientName={2}", StartIndex, Count, ClientName));
+            string answer = FetchDataFromServer("ListBackups", string.Format("&From={0}&ResultSize={1}&ClientName={2}", StartIndex, Count, Uri.EscapeDataString(ClientName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 2, "/StoreGrid/GroupConfiguration/ListGroup/Group");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -425,7 +425,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <returns>Backup</returns> 
         public BackupDetails GetBackupDetails(string ClientName, string BackupName)
         {
-            string answer = FetchDataFromServer("GetBackupData", string.Format("&From=0&ResultSize=1&ClientName={0}&BackupName={1}", ClientName, BackupName));
+            string answer = FetchDataFromServer("GetBackupData", string.Format("&From=0&ResultSize=1&ClientName={0}&BackupName={1}", Uri.EscapeDataString(ClientName), Uri.EscapeDataString(BackupName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 24, "/StoreGrid/GroupConfiguration/Group");
 
             if (items.GetLength(0) != 1) return null;
@@ -462,7 +462,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="BackupName">Name of the backup</param> 
         public void ActivateBackup(string BackupID, string BackupName, string ClientID, string ClientName)
         {
-            FetchDataFromServer("ActivateBackup", string.Format("&From=0&ResultSize=1&groupID={0}&BackupName={1}&clientGroupID={2}&ClientName={3}", BackupID, BackupName, ClientID, ClientName));
+            FetchDataFromServer("ActivateBackup", string.Format("&From=0&ResultSize=1&groupID={0}&BackupName={1}&clientGroupID={2}&ClientName={3}", BackupID, Uri.EscapeDataString(BackupName), ClientID, Uri.EscapeDataString(ClientName)));
         }
 
         /// <summary>
@@ -472,7 +472,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="BackupName">Name of the backup</param>
         public void DeActivateBackup(string BackupID, string BackupName, string ClientID, string ClientName)
         {
-            FetchDataFromServer("DeActivateBackup", string.Format("&From=0&ResultSize=1&groupID={0}&BackupName={1}&clientGroupID={2}&ClientName={3}", BackupID, BackupName, ClientID, ClientName));
+            FetchDataFromServer("DeActivateBackup", string.Format("&From=0&ResultSize=1&groupID={0}&BackupName={1}&clientGroupID={2}&ClientName={3}", BackupID, Uri.EscapeDataString(BackupName), ClientID, Uri.EscapeDataString(ClientName)));
         }
         #endregion Backup
 
@@ -522,7 +522,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Alarm> list = new List<Alarm>();
 
-            string answer = FetchDataFromServer("GetResellerAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&ResellerName={6}", StartIndex, Count, Critical, Major, Minor, Warning, ResellerName));
+            string answer = FetchDataFromServer("GetResellerAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&ResellerName={6}", StartIndex, Count, Critical, Major, Minor, Warning, Uri.EscapeDataString(ResellerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 11, "/StoreGrid/AlarmsDetails/Alarm");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -553,7 +553,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Alarm> list = new List<Alarm>();
 
-            string answer = FetchDataFromServer("GetCustomerAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&CustomerName={6}", StartIndex, Count, Critical, Major, Minor, Warning, CustomerName));
+            string answer = FetchDataFromServer("GetCustomerAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&CustomerName={6}", StartIndex, Count, Critical, Major, Minor, Warning, Uri.EscapeDataString(CustomerName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 11, "/StoreGrid/AlarmsDetails/Alarm");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -584,7 +584,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         {
             List<Alarm> list = new List<Alarm>();
 
-            string answer = FetchDataFromServer("GetClientAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&ClientName={6}", StartIndex, Count, Critical, Major, Minor, Warning, ClientName));
+            string answer = FetchDataFromServer("GetClientAlarms", string.Format("&From={0}&ResultSize={1}&IncludeCriticalStatus={2}&IncludeMajorStatus={3}&IncludeMinorStatus={4}&IncludeWarningStatus={5}&ClientName={6}", StartIndex, Count, Critical, Major, Minor, Warning, Uri.EscapeDataString(ClientName)));
             string[,] items = ParseXmlAttributes(answer.Replace(Environment.NewLine, ""), 11, "/StoreGrid/AlarmsDetails/Alarm");
 
             for (int i = 0; i < items.GetLength(0); i++)
@@ -663,7 +663,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Note">Note to add</param> 
         public void AcknowledgeAlarm(string AlarmID, string Note)
         {
-            FetchDataFromServer("AcknowledgeAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&AckNote={1}", AlarmID, Note));
+            FetchDataFromServer("AcknowledgeAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&AckNote={1}", AlarmID, Uri.EscapeDataString(Note)));
         }
 
         /// <summary>
@@ -673,7 +673,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Comment">Note to add</param> 
         public void AnotateAlarm(string AlarmID, string Comment)
         {
-            FetchDataFromServer("AnnotateAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&Comment={1}", AlarmID, Comment));
+            FetchDataFromServer("AnnotateAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&Comment={1}", AlarmID, Uri.EscapeDataString(Comment)));
         }
 
         /// <summary>
@@ -683,12 +683,12 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Note">Note to add</param> 
         public void ClearAlarm(string AlarmID, string Note)
         {
-            FetchDataFromServer("ClearAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&ClearNote={1}", AlarmID, Note));
+            FetchDataFromServer("ClearAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&ClearNote={1}", AlarmID, Uri.EscapeDataString(Note)));
         }
 
         public void ClearAllAlarms(string Note)
         {
-            FetchDataFromServer("ClearAllAlarm", string.Format("&From=0&ResultSize=100&ClearNote={0}", Note));
+            FetchDataFromServer("ClearAllAlarm", string.Format("&From=0&ResultSize=100&ClearNote={0}", Uri.EscapeDataString(Note)));
         }
         #endregion Alarms
 

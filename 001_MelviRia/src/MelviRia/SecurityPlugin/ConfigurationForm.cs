@@ -105,6 +105,8 @@ namespace MelviRia.SecurityPlugin {
         }
 
         private void Btn_Save_Click(object sender, EventArgs e) {
+            SaveSettings();
+            configurationChanged = false;
             Close();
         }
 
