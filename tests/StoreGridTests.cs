@@ -229,15 +229,15 @@ namespace Tests
         [Fact]
         public void ChecksOfInformationEventsAlsoNotifyOnce()
         {
-            var plugin = Start("notifyCriticalAlarm=false", "notifyMajorAlarm=false", "notifyCriticalEvent=false", "notifyMajorEvent=false",
-                               "notifyMinorEvent=false", "notifyWarningEvent=false", "notifyInformationEvent=true");
+            var onlyInformation = new[] { "notifyCriticalAlarm=false", "notifyMajorAlarm=false", "notifyCriticalEvent=false", "notifyMajorEvent=false",
+                                          "notifyMinorEvent=false", "notifyWarningEvent=false", "notifyInformationEvent=true" };
+            var plugin = Start(onlyInformation);
             plugin.PluginDataCheck();
             plugin.PluginDataCheck();
 
             Assert.Equal(new[] { "You have:\nInformation Events: 5\n" }, notifications);
 
-            var since = Start("notifyCriticalAlarm=false", "notifyMajorAlarm=false", "notifyCriticalEvent=false", "notifyMajorEvent=false",
-                              "notifyMinorEvent=false", "notifyWarningEvent=false", "notifyInformationEvent=true", "lastEventID=5008");
+            var since = Start(onlyInformation.Concat(new[] { "lastEventID=5008" }).ToArray());
             since.PluginDataCheck();
             since.PluginDataCheck();
             Assert.Equal("You have:\nInformation Events: 2\n", notifications.Last());
