@@ -1,11 +1,8 @@
 namespace MelviRia.VembuStoreGridPlugin
 {
-    #region C# Libraries
-    #endregion
-
     internal enum PageCommandID : int
     {
-        #region 10-19 Reseller
+        #region Reseller
             ACTIVATE_RESELLER = 10,
             DEACTIVATE_RESELLER = 11,
             DELETE_RESELLER = 12,
@@ -44,7 +41,7 @@ namespace MelviRia.VembuStoreGridPlugin
 
     internal enum PageID : int
     {
-        #region 10-19 Resellers
+        #region Resellers
             LIST_RESELLERS = 10,
             RESELLER_DETAILS = 11,
         #endregion

@@ -221,7 +221,7 @@ namespace MelviRia.VembuStoreGridPlugin
                     case PageCommandID.ANOTATE_ALARM:
                         {
                             Trace("Clear Anotate Alarm Command Hit");
-                            ServerConnection.AnotateAlarm(param.ToString(), "Anotated via PC Monitor");
+                            ServerConnection.AnnotateAlarm(param.ToString(), "Anotated via PC Monitor");
                             break;
                         }
                     case PageCommandID.CLEAR_ALARM:
@@ -274,8 +274,8 @@ namespace MelviRia.VembuStoreGridPlugin
             int notifyWarningEvent = GetValueForKey("notifyWarningEvent") == "true" ? 1 : 0;
             int notifyInformationEvent = GetValueForKey("notifyInformationEvent") == "true" ? 1 : 0;
 
-            var alarms = ServerConnection.GetLastestAlarms(0, 100, notifyCriticalAlarm, notifyMajorAlarm, notifyMinorAlarm, notifyWarningAlarm);
-            var events = ServerConnection.GetLastestEvents(0, 100, notifyCriticalEvent, notifyMajorEvent, notifyMinorEvent, notifyWarningEvent, notifyInformationEvent);
+            var alarms = ServerConnection.GetLatestAlarms(0, 100, notifyCriticalAlarm, notifyMajorAlarm, notifyMinorAlarm, notifyWarningAlarm);
+            var events = ServerConnection.GetLatestEvents(0, 100, notifyCriticalEvent, notifyMajorEvent, notifyMinorEvent, notifyWarningEvent, notifyInformationEvent);
 
             int cA = 0, mA = 0, miA = 0, wA = 0;
             int cE = 0, mE = 0, miE = 0, wE = 0, iE = 0;
@@ -286,7 +286,7 @@ namespace MelviRia.VembuStoreGridPlugin
             if (lastAlarmIDRaw != String.Empty && lastAlarmIDRaw != null)
             {
                 string lastAlarmID = lastAlarmIDRaw;
-                string temp = "0";
+                string newestAlarmID = "0";
                 foreach (var alarm in alarms)
                 {
                     if (int.Parse(alarm.ID) <= int.Parse(lastAlarmID))
@@ -313,14 +313,14 @@ namespace MelviRia.VembuStoreGridPlugin
                     {
                         Trace("Unkown alarm severity: " + alarm.Severity);
                     }
-                    if (int.Parse(temp) < int.Parse(alarm.ID))
+                    if (int.Parse(newestAlarmID) < int.Parse(alarm.ID))
                     {
-                        temp = alarm.ID;
+                        newestAlarmID = alarm.ID;
                     }
                 }
-                if (alarms.Count > 0 && temp != "0" && (cA > 0 || mA > 0 || miA > 0 || wA > 0))
+                if (alarms.Count > 0 && newestAlarmID != "0" && (cA > 0 || mA > 0 || miA > 0 || wA > 0))
                 {
-                    SetValueForKey("lastAlarmID", temp);
+                    SetValueForKey("lastAlarmID", newestAlarmID);
                 }
             }
             else
@@ -366,7 +366,7 @@ namespace MelviRia.VembuStoreGridPlugin
             if (lastEventIDRaw != String.Empty && lastEventIDRaw != null)
             {
                 string lastEventID = lastEventIDRaw;
-                string temp = "0";
+                string newestEventID = "0";
                 foreach (var _event in events)
                 {
                     if (int.Parse(_event.ID) > int.Parse(lastEventID))
@@ -395,15 +395,15 @@ namespace MelviRia.VembuStoreGridPlugin
                         {
                             Trace("Unkown event severity: " + _event.Severity);
                         }
-                        if (int.Parse(temp) < int.Parse(_event.ID))
+                        if (int.Parse(newestEventID) < int.Parse(_event.ID))
                         {
-                            temp = _event.ID;
+                            newestEventID = _event.ID;
                         }
                     }
                 }
-                if (events.Count > 0 && temp != "0" && (cE > 0 || mE > 0 || miE > 0 || wE > 0 || iE > 0))
+                if (events.Count > 0 && newestEventID != "0" && (cE > 0 || mE > 0 || miE > 0 || wE > 0 || iE > 0))
                 {
-                    SetValueForKey("lastEventID", temp);
+                    SetValueForKey("lastEventID", newestEventID);
                 }
             }
             else
@@ -692,7 +692,7 @@ namespace MelviRia.VembuStoreGridPlugin
                             int major = GetValueForKey("displayMajorAlarm") == "true" ? 1 : 0;
                             int minor = GetValueForKey("displayMinorAlarm") == "true" ? 1 : 0;
                             int warning = GetValueForKey("displayWarningAlarm") == "true" ? 1 : 0;
-                            var alarms = ServerConnection.GetLastestAlarms(secondParam, secondParam + 10, critical, major, minor, warning);
+                            var alarms = ServerConnection.GetLatestAlarms(secondParam, secondParam + 10, critical, major, minor, warning);
                             var group = new Group("Alarm List");
                             foreach (var alarm in alarms)
                             {
@@ -725,7 +725,7 @@ namespace MelviRia.VembuStoreGridPlugin
                             int minor = GetValueForKey("displayMinorEvent") == "true" ? 1 : 0;
                             int warning = GetValueForKey("displayWarningEvent") == "true" ? 1 : 0;
                             int information = GetValueForKey("displayInformationEvent") == "true" ? 1 : 0;
-                            var events = ServerConnection.GetLastestEvents(secondParam, secondParam + 10, critical, major, minor, warning, information);
+                            var events = ServerConnection.GetLatestEvents(secondParam, secondParam + 10, critical, major, minor, warning, information);
                             var group = new Group("Event List");
                             foreach (var _event in events)
                             {
@@ -1071,7 +1071,7 @@ namespace MelviRia.VembuStoreGridPlugin
                 var port = GetValueForKey("port");
                 var username = GetValueForKey("username");
                 var password = GetValueForKey("password");
-                var protocol = (string)GetValueForKey("protocol");
+                var protocol = GetValueForKey("protocol");
                 ServerConnection = new ServerConnection(host, int.Parse(port), username, password, protocol);
             }
         }

@@ -32,21 +32,21 @@ namespace MelviRia.VembuStoreGridPlugin.API {
             return long.Parse(Text);
         }
 
-        protected static string[,] ParseXmlAttributes(string XmlDoc, int AtributeCount, string Path) {
+        protected static string[,] ParseXmlAttributes(string XmlDoc, int AttributeCount, string Path) {
             try {
                 var Doc = new XmlDocument();
                 Doc.LoadXml(XmlDoc);
 
                 var Nodes = Doc.SelectNodes(Path);
-                var FirstAttribute = new string[Nodes.Count, AtributeCount];
+                var Attributes = new string[Nodes.Count, AttributeCount];
 
                 for (int i = 0; i < Nodes.Count; i++) {
-                    for (int j = 0; j < AtributeCount; j++) {
-                        FirstAttribute[i, j] = Nodes[i].Attributes[j].Value;
+                    for (int j = 0; j < AttributeCount; j++) {
+                        Attributes[i, j] = Nodes[i].Attributes[j].Value;
                     }
                 }
 
-                return FirstAttribute;
+                return Attributes;
             } catch {
                 // Just ignore whatever happens, and hope for the best
             }
@@ -69,33 +69,31 @@ namespace MelviRia.VembuStoreGridPlugin.API {
         }
 
         protected string FetchDataFromServer(string Request, string Parameters) {
-            string DateTime = GetFormattedDateTime();
-            string Signature1 = MD5(Password) + DateTime;
-            string Signature2 = MD5(MD5(Password)) + DateTime;
-            string Result1 = HMAPSHA1(Request, Signature1);
-            string Result2 = HMAPSHA1(Request, Signature2);
+            string LoginTime = GetFormattedDateTime();
+            string Signature1 = MD5(Password) + LoginTime;
+            string Signature2 = MD5(MD5(Password)) + LoginTime;
+            string Result1 = HMACSHA1(Request, Signature1);
+            string Result2 = HMACSHA1(Request, Signature2);
             string Params = string.Format("UserName={0}&Signature1={1}&Signature2={2}&SignatureVersion={3}&LoginTime={4}&Action={5}",
-                                            Username, Result1, Result2, 2, DateTime, Request);
+                                            Username, Result1, Result2, 2, LoginTime, Request);
 
             Params += Parameters;
 
-            HttpWebRequest Request1 = (HttpWebRequest)WebRequest.Create(URL);
-            Request1.Method = "POST";
+            HttpWebRequest HttpRequest = (HttpWebRequest)WebRequest.Create(URL);
+            HttpRequest.Method = "POST";
 
-            byte[] ByteArray1 = Encoding.ASCII.GetBytes(Params);
-            Request1.ContentLength = ByteArray1.Length;
-            Request1.ContentType = "application/x-www-form-urlencoded";
+            byte[] Body = Encoding.ASCII.GetBytes(Params);
+            HttpRequest.ContentLength = Body.Length;
+            HttpRequest.ContentType = "application/x-www-form-urlencoded";
 
-            using (Stream s = Request1.GetRequestStream()) {
-                s.Write(ByteArray1, 0, ByteArray1.Length);
+            using (Stream s = HttpRequest.GetRequestStream()) {
+                s.Write(Body, 0, Body.Length);
             }
 
-            using (HttpWebResponse Response = (HttpWebResponse)Request1.GetResponse())
+            using (HttpWebResponse Response = (HttpWebResponse)HttpRequest.GetResponse())
             using (Stream StreamResponse = Response.GetResponseStream())
             using (var ReadStream = new StreamReader(StreamResponse)) {
-                string responseFromServer = ReadStream.ReadToEnd();
-
-                return responseFromServer;
+                return ReadStream.ReadToEnd();
             }
         }
 
@@ -123,7 +121,7 @@ namespace MelviRia.VembuStoreGridPlugin.API {
             }
         }
 
-        protected static string HMAPSHA1(string Text, string key) {
+        protected static string HMACSHA1(string Text, string key) {
             var Encoding = System.Text.Encoding.ASCII;
 
             using (var HMACSHA1 = new HMACSHA1(Encoding.GetBytes(key))) {

@@ -100,8 +100,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Recursive">Recursively remove</param>
         public void DeleteReseller(string ResellerName, bool Recursive)
         {
-            int recursive = (Recursive ? 1 : 0);
-            FetchDataFromServer("DeleteReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(ResellerName), recursive));
+            FetchDataFromServer("DeleteReseller", string.Format("&From=0&ResultSize=1&ResellerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(ResellerName), Recursive ? 1 : 0));
         }
 
         /// <summary>
@@ -223,8 +222,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Recursive">Recursively remove</param>
         public void DeleteCustomer(string CustomerName, bool Recursive)
         {
-            int recursive = (Recursive ? 1 : 0);
-            FetchDataFromServer("DeleteCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(CustomerName), recursive));
+            FetchDataFromServer("DeleteCustomer", string.Format("&From=0&ResultSize=1&CustomerName={0}&DeleteAllSubGroups={1}", Uri.EscapeDataString(CustomerName), Recursive ? 1 : 0));
         }
 
         /// <summary>
@@ -487,7 +485,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Minor">Minor Alarm</param>
         /// <param name="Warning">Warning Alarm</param>
         /// <returns>List of alarms</returns>
-        public List<Alarm> GetLastestAlarms(int StartIndex, int Count, int Critical, int Major, int Minor, int Warning)
+        public List<Alarm> GetLatestAlarms(int StartIndex, int Count, int Critical, int Major, int Minor, int Warning)
         {
             List<Alarm> list = new List<Alarm>();
 
@@ -671,7 +669,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// </summary>
         /// <param name="AlarmID">ID of the alarm</param> 
         /// <param name="Comment">Note to add</param> 
-        public void AnotateAlarm(string AlarmID, string Comment)
+        public void AnnotateAlarm(string AlarmID, string Comment)
         {
             FetchDataFromServer("AnnotateAlarm", string.Format("&From=0&ResultSize=1&AlarmID={0}&Comment={1}", AlarmID, Uri.EscapeDataString(Comment)));
         }
@@ -704,7 +702,7 @@ namespace MelviRia.VembuStoreGridPlugin.API
         /// <param name="Warning">Warning Alarm</param>
         /// <param name="Information">Information Event</param>
         /// <returns>List of events</returns>
-        public List<Event> GetLastestEvents(int StartIndex, int Count, int Critical, int Major, int Minor, int Warning, int Information)
+        public List<Event> GetLatestEvents(int StartIndex, int Count, int Critical, int Major, int Minor, int Warning, int Information)
         {
             List<Event> list = new List<Event>();
 
