@@ -285,11 +285,10 @@ namespace MelviRia.VembuStoreGridPlugin
 
             if (lastAlarmIDRaw != String.Empty && lastAlarmIDRaw != null)
             {
-                string lastAlarmID = lastAlarmIDRaw;
                 string newestAlarmID = "0";
                 foreach (var alarm in alarms)
                 {
-                    if (int.Parse(alarm.ID) <= int.Parse(lastAlarmID))
+                    if (int.Parse(alarm.ID) <= int.Parse(lastAlarmIDRaw))
                     {
                         break;
                     }
@@ -365,11 +364,10 @@ namespace MelviRia.VembuStoreGridPlugin
 
             if (lastEventIDRaw != String.Empty && lastEventIDRaw != null)
             {
-                string lastEventID = lastEventIDRaw;
                 string newestEventID = "0";
                 foreach (var _event in events)
                 {
-                    if (int.Parse(_event.ID) > int.Parse(lastEventID))
+                    if (int.Parse(_event.ID) > int.Parse(lastEventIDRaw))
                     {
                         if (_event.Severity == "Critical")
                         {

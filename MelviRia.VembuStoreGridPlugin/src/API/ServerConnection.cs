@@ -8,10 +8,10 @@ namespace MelviRia.VembuStoreGridPlugin.API
     // Provides access to resellers, customers, clients, backups, alarms and events
     internal class ServerConnection : BaseConnection
     {
-        public ServerConnection(string IP, int port, string username, string password, string protocol)
+        public ServerConnection(string host, int port, string username, string password, string protocol)
             : base(username, password)
         {
-            URL = string.Format("{0}://{1}:{2}/sgwebservice.php", protocol, IP, port);
+            URL = string.Format("{0}://{1}:{2}/sgwebservice.php", protocol, host, port);
         }
 
         #region Reseller
